@@ -141,12 +141,15 @@ namespace ServiceStack.OrmLite
             var rows = new List<T>();
             using (var cmd = Command(db, $"select * from {def.Table} where {where}", values))
             using (var reader = cmd.ExecuteReader())
+            {
+                var columns = Enumerable.Range(0, reader.FieldCount)
+                    .Select(i => def.Fields.FirstOrDefault(f => string.Equals(f.FieldName, reader.GetName(i), StringComparison.OrdinalIgnoreCase))).ToArray();
                 while (reader.Read())
                 {
                     var row = new T();
-                    for (int i = 0; i < reader.FieldCount; i++)
+                    for (int i = 0; i < columns.Length; i++)
                     {
-                        var field = def.Fields.FirstOrDefault(f => string.Equals(f.FieldName, reader.GetName(i), StringComparison.OrdinalIgnoreCase));
+                        var field = columns[i];
                         // A NULL leaves the property's default.
                         if (field == null || reader.IsDBNull(i)) continue;
                         var type = Nullable.GetUnderlyingType(field.Property.PropertyType) ?? field.Property.PropertyType;
@@ -154,6 +157,7 @@ namespace ServiceStack.OrmLite
                     }
                     rows.Add(row);
                 }
+            }
             return rows;
         }
 
@@ -205,17 +209,18 @@ namespace ServiceStack.OrmLite
         static string Where(Expression e, List<object> values)
         {
             if (!ReadsRow(e))
-            {
-                values.Add(Value(e));
-                return "@p" + (values.Count - 1);
-            }
+                return Parameter(values, Value(e));
             if (e is BinaryExpression b)
             {
                 if (b.NodeType == ExpressionType.AndAlso)
                     return $"({Where(b.Left, values)} and {Where(b.Right, values)})";
-                if (!ReadsRow(b.Right) && Value(b.Right) == null)
-                    return Where(b.Left, values) + (b.NodeType == ExpressionType.Equal ? " is null" : " is not null");
-                return $"{Where(b.Left, values)} {operators[b.NodeType]} {Where(b.Right, values)}";
+                var left = Where(b.Left, values);
+                if (ReadsRow(b.Right))
+                    return $"{left} {operators[b.NodeType]} {Where(b.Right, values)}";
+                var value = Value(b.Right);
+                if (value == null)
+                    return left + (b.NodeType == ExpressionType.Equal ? " is null" : " is not null");
+                return $"{left} {operators[b.NodeType]} {Parameter(values, value)}";
             }
             if (e is MemberExpression m && m.Expression is ParameterExpression)
                 return $"[{m.Member.Name}]";
@@ -224,6 +229,12 @@ namespace ServiceStack.OrmLite
             if (e.NodeType == ExpressionType.Convert)
                 return Where(((UnaryExpression)e).Operand, values);
             throw new NotSupportedException(e.ToString());
+        }
+
+        static string Parameter(List<object> values, object value)
+        {
+            values.Add(value);
+            return "@p" + (values.Count - 1);
         }
 
         static object Value(Expression e)
