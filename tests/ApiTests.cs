@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using MilaLia.Avaliacoes;
 using MilaLia.Avaliacoes.DataServices;
 using MilaLia.Core;
@@ -31,6 +32,16 @@ namespace MilaLia.Avaliacoes.Tests
             var registo = new VersionedHistoryRegistry(C.APP_NAME);
             Assert.Equal("2015.9.0.8951", registo.GetVersion(1).DllVersion);
             Assert.Equal("2015.9.0.8951", registo.GetVersion(2).DllVersion);
+
+            // In a new process whose first migration fails, new API raises Erro, and the next one builds the store.
+            typeof(Factory).GetField("dataStoreBuilt", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Bd.Exec(Bd.Dados(), "drop table dbo.Avaliacao");
+            Bd.Exec(Bd.Registo(), "delete from dbo.VersionedHistory where AppName = @p0", C.APP_NAME);
+            Bd.Exec(Bd.Dados(), "create view dbo.Avaliacao as select 0 as Id");
+            Assert.StartsWith("23/09/2014 16:00:31 - ", Assert.Throws<InvalidOperationException>(() => Bd.Api()).Message);
+            Bd.Exec(Bd.Dados(), "drop view dbo.Avaliacao");
+            Bd.Api();
+            Assert.Equal((1, 2), (registo.GetVersion(1).Version, registo.GetVersion(2).Version));
         }
 
         [Fact]

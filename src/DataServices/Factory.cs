@@ -49,9 +49,10 @@ namespace MilaLia.Avaliacoes.DataServices
 
                 // construção da base de dados
                 var bdUpdater = new BDUpdater();
-                // The result of Run is not read, so dataStoreBuilt becomes true even when a
-                // migration fails.
-                bdUpdater.Run();
+                // A failed migration raises its Erro and leaves dataStoreBuilt false, so the next
+                // call runs the migrations again.
+                if (!bdUpdater.Run())
+                    throw new InvalidOperationException(bdUpdater.Erro);
 
 	            dataStoreBuilt = true;
             }
