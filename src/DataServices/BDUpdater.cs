@@ -51,10 +51,8 @@ namespace MilaLia.Avaliacoes.DataServices
             var tableName = modelDef.ModelName;
             var fieldName = fd.FieldName;
 
-            // Despite its name, the variable is true when the column is already present, and in
-            // that case nothing is added.
-            var notexists = db.TableHasColumn(tableName, fieldName);
-            if (notexists)
+            var exists = db.TableHasColumn(tableName, fieldName);
+            if (exists)
                 return;
             db.AddColumn(typeof(T), fd);
         }
@@ -139,18 +137,18 @@ namespace MilaLia.Avaliacoes.DataServices
             }
 
             // Execute all the Actualizacao.Run Methods
-            foreach (IUpdateBD column in items.OrderBy(x => x.CreatedOn))
+            foreach (IUpdateBD update in items.OrderBy(x => x.CreatedOn))
             {
                 try
                 {
-                    column.Run();
+                    update.Run();
                 }
                 catch (Exception e)
                 {
                     // Stops at the first failure; Erro holds the failing migration's timestamp and
                     // the message, for example "23/09/2014 16:00:31 - Invalid column". Later
                     // migrations are not attempted.
-                    Erro = String.Join(" - ", new[] { column.CreatedOn.To_ddmmyyyyhhmmss(), e.Message });
+                    Erro = String.Join(" - ", new[] { update.CreatedOn.To_ddmmyyyyhhmmss(), e.Message });
                     return false;
                 }
             }
