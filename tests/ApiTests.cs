@@ -13,7 +13,7 @@ using Xunit;
 
 namespace MilaLia.Avaliacoes.Tests
 {
-    /// <summary>One test a job, each through new API(user) as a caller uses the library.</summary>
+    /// <summary>Each use of the library, through new API(user) as a caller makes it.</summary>
     public class ApiTests
     {
         static readonly DateTime Dia = new DateTime(2015, 6, 10, 9, 30, 0);

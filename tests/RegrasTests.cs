@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MilaLia.Avaliacoes.Tests
 {
-    /// <summary>The rules that the jobs rest on: the migrations and the column helpers.</summary>
+    /// <summary>The rules that the API rests on: the migrations and the column helpers.</summary>
     public class RegrasTests
     {
         [Fact]

@@ -68,7 +68,7 @@ namespace MilaLia.Avaliacoes.V2
         public string Escola { get; set; }
 
         /// <summary>
-        /// Matricula, unlike the other text fields, has no summary. Every field here is a plain
+        /// Matrícula. Every field here is a plain
         /// string or number with no attributes, so OrmLite maps each one straight to a column of
         /// the same name. Data is the only nullable field; AnoLectivo is a non-nullable int and
         /// defaults to 0 when no value is read. Avaliacao inherits all of these fields, so renaming
